@@ -5,7 +5,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows;
 using _VelbeVia.Pages;
-using _VelbeVia.ViewModel;
 using Newtonsoft.Json;
 using Polly;
 

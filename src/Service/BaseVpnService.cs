@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using _VelbeVia.Models;
 using _VelbeVia.Models.Events;
-using _VelbeVia.ViewModel;
 using DotRas;
 using Console = System.Console;
 

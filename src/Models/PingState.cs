@@ -1,0 +1,9 @@
+namespace _VelbeVia.Models
+{
+    public enum PingState
+    {
+        Low,
+        Medium,
+        High
+    }
+}
