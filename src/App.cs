@@ -230,7 +230,7 @@ namespace _VelbeVia
         {
             Current.Shutdown(); // بستن برنامه
             // Dispose removes the icon from the tray.
-            notifyIcon.Dispose();
+            notifyIcon?.Dispose();
         }
 
         protected override void OnStartup(StartupEventArgs e)
@@ -242,6 +242,9 @@ namespace _VelbeVia
 
             if (!createdNew)
             {
+                // This instance does not own the mutex, so OnExit has none to release.
+                mutex.Close();
+                mutex = null;
                 // فعال کردن پنجره اولیه
                 ActivateExistingWindow();
                 // بستن نسخه جدید

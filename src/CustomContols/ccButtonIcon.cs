@@ -13,7 +13,7 @@ namespace _VelbeVia.CustomContols
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register(
             "CornerRadius",
             typeof(CornerRadius),
-            typeof(ccButtonIcon), new PropertyMetadata(null));
+            typeof(ccButtonIcon), new PropertyMetadata(default(CornerRadius)));
         public CornerRadius CornerRadius
         {
             get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value);

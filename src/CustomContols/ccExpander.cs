@@ -28,7 +28,7 @@ namespace _VelbeVia.CustomContols
         public static readonly DependencyProperty IsOnProperty = DependencyProperty.Register(
             "IsOn",
             typeof(bool),
-            typeof(ccExpander), new PropertyMetadata(null));
+            typeof(ccExpander), new PropertyMetadata(false));
         public bool IsOn
         {
             get => (bool)GetValue(IsOnProperty); set => SetValue(IsOnProperty, value);

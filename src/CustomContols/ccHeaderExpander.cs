@@ -25,7 +25,7 @@ namespace _VelbeVia.CustomContols
         public static readonly DependencyProperty LocationCountProperty = DependencyProperty.Register(
             "LocationCount",
             typeof(int),
-            typeof(ccHeaderExpander), new PropertyMetadata(null));
+            typeof(ccHeaderExpander), new PropertyMetadata(0));
         public int LocationCount
         {
             get => (int)GetValue(LocationCountProperty); set => SetValue(LocationCountProperty, value);
@@ -34,7 +34,7 @@ namespace _VelbeVia.CustomContols
         public static readonly DependencyProperty IsOnProperty = DependencyProperty.Register(
             "IsOn",
             typeof(bool),
-            typeof(ccHeaderExpander), new PropertyMetadata(null));
+            typeof(ccHeaderExpander), new PropertyMetadata(false));
         public bool IsOn
         {
             get => (bool)GetValue(IsOnProperty); set => SetValue(IsOnProperty, value);

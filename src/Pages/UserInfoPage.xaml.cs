@@ -15,10 +15,10 @@ namespace _VelbeVia.Pages
         public UserInfoPage(LoginViewModel model)
         {
             InitializeComponent();
+            Model=model;
             // Bindings resolve against the page itself, so they reach the account data through
             // Model.
             DataContext = this;
-            Model=model;
         }
 
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)

@@ -9,8 +9,8 @@ namespace _VelbeVia.Windows
         public MessageDialogWindow(CustomDialogStatus dialog)
         {
             InitializeComponent();
-            DataContext = this;
             DialogStatus = dialog;
+            DataContext = this;
             if (dialog.ButtonText == "")
             {
                 cbutton.Visibility=Visibility.Collapsed;

@@ -13,8 +13,8 @@ namespace _VelbeVia.Windows
         public UpdateApplicationWindow(WindowsUpdateDetails update,bool force)
         {
             InitializeComponent();
-            DataContext = this;
             Update = update;
+            DataContext = this;
             Closed+=OnClosed;
             _force = force;
         }
