@@ -225,6 +225,7 @@ namespace _VelbeVia
             catch (Exception exception)
             {
                 Log(exception);
+                Console.WriteLine(exception.Message);
                 return "";
             }
         }
