@@ -84,22 +84,18 @@ namespace DotRas
         private void Dial(RasHandle handle)
         {
             var result = new DialCompletedEventArgs();
-            if (!RasPhoneBook.HasEntry(PhoneBookPath, EntryName))
+            if (_cancelled)
+                result.Cancelled = true;
+            else if (!RasPhoneBook.HasEntry(PhoneBookPath, EntryName))
                 result.Error = new InvalidOperationException("The entry " + EntryName + " is not in the phone book.");
             else if (string.IsNullOrEmpty(Credentials?.UserName))
                 result.Error = new InvalidOperationException("No user name was given.");
             else
                 result.Connected = true;
 
-            StateChanged?.Invoke(this, new StateChangedEventArgs { State = result.Connected ? RasConnectionState.Connected : RasConnectionState.Disconnected });
-            if (_cancelled)
-            {
-                result = new DialCompletedEventArgs { Cancelled = true };
-            }
-            else if (result.Connected)
-            {
+            if (result.Connected)
                 RasConnection.Add(handle);
-            }
+            StateChanged?.Invoke(this, new StateChangedEventArgs { State = result.Connected ? RasConnectionState.Connected : RasConnectionState.Disconnected });
             _busy = false;
             DialCompleted?.Invoke(this, result);
         }
