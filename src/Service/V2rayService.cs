@@ -54,7 +54,7 @@ namespace _VelbeVia.Service
                     StartInfo = new ProcessStartInfo
                     {
                         FileName = fileName,
-                        Arguments = "run " + _configPath,
+                        Arguments = "run \"" + _configPath + "\"",
                         RedirectStandardInput = true,
                         RedirectStandardOutput = true,
                         RedirectStandardError = true,
