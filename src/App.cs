@@ -74,7 +74,7 @@ namespace _VelbeVia
 
         /// <summary>
         /// Any exception, including one from either fetch, ends the method without calling CheckAS,
-        /// so the login page's CanLogin is never set.
+        /// so the login page's CanLogin is never set; the exception is logged and shown.
         /// </summary>
         public async void RetryFetch()
         {
@@ -146,8 +146,11 @@ namespace _VelbeVia
                 // Runs whether or not an update was offered.
                 CheckAS();
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Tools.Log(exception);
+                Console.WriteLine("LOGIN : RetryFetch error : " + exception.Message);
+                Tools.MessageBox("خطا در اتصال!");
             }
         }
 

@@ -156,7 +156,7 @@ namespace _VelbeVia.Pages
                 // Runs on every outcome. A failed attempt refreshes the page. A successful one
                 // saves the credentials, builds the main, settings and training pages from the
                 // returned model, and switches to Home.
-                CanLogin = true;
+                CanLogin = App.IsCompletedApp && App.IsCompletedServer;
 
                 if (!next)
                 {

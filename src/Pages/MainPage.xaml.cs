@@ -165,9 +165,9 @@ namespace _VelbeVia.Pages
                     spCountries.Children.Add(n);
                 }
 
-                // Preselects the first server of the first group; with no matching server c[0]
-                // throws and the catch below reloads the page.
-                SetServer((new ccExpander(c[0]).Content as StackPanel).Children[0] as ExpenderItem);
+                // Preselects the first server of the first shown group; with no matching server
+                // Children[0] throws and the catch below reloads the page.
+                SetServer(((spCountries.Children[0] as ccExpander).Content as StackPanel).Children[0] as ExpenderItem);
 
             }
             catch (Exception)
@@ -460,17 +460,20 @@ namespace _VelbeVia.Pages
         }
 
         /// <summary>
-        /// Rebuilds the country list for the saved protocol without checking its radio button.
+        /// Checks the saved protocol's radio button and rebuilds its country list, when any server
+        /// still offers it.
         /// </summary>
         private void LoadLastServer()
         {
             var lastProtocol = Properties.Settings.Default.LastProtocol;
             var lastServerName = Properties.Settings.Default.LastServerName;
 
-            if (!string.IsNullOrEmpty(lastProtocol))
+            if (!string.IsNullOrEmpty(lastProtocol) && Response.FreeServers.Any(a => a.Protocols.ToLower().Contains(lastProtocol.ToLower())))
             {
                 protocol = lastProtocol;
                 btnProtocols.Content = protocol;
+                var savedRadio = spPanel.Children.OfType<RadioButton>().FirstOrDefault(r => r.Content.ToString() == lastProtocol);
+                if (savedRadio != null) savedRadio.IsChecked = true;
                 List<IGrouping<string, FreeServer>> c = Response.FreeServers.Where(a => a.Protocols.ToLower().Contains(protocol.ToLower())).GroupBy(a => a.ServerImageName).ToList();
 
                 int findedIndex = 0;
@@ -485,22 +488,19 @@ namespace _VelbeVia.Pages
 
                     foreach (FreeServer serv in country)
                     {
-                        // Substring match: a saved name "Berlin 2" matches a server named
-                        // "Berlin".
-                        if (lastServerName.ToString().Contains(serv.ServerName))
+                        if (lastServerName.ToString() == serv.ServerName)
                         {
                             findedIndex = findedIndex2;
-                            // Leaves only the inner loop, so a later matching group overwrites the
-                            // index; with no match it stays 0.
+                            // Leaves only the inner loop; with no match the index stays 0.
                             break;
                         }
                     }
                     findedIndex2++;
                 }
 
-                // Selects the first server of the found group, which need not be the saved server
-                // itself.
-                SetServer((new ccExpander(c[findedIndex]).Content as StackPanel).Children[0] as ExpenderItem);
+                // Selects the saved server in the shown group, or else the group's first server.
+                var items = ((spCountries.Children[findedIndex] as ccExpander).Content as StackPanel).Children.OfType<ExpenderItem>();
+                SetServer(items.FirstOrDefault(item => item.Server.ServerName == lastServerName.ToString()) ?? items.First());
             }
         }
     }

@@ -30,9 +30,11 @@ namespace _VelbeVia.Service
             _client.DefaultRequestHeaders.AcceptCharset.Add(
                 new StringWithQualityHeaderValue("UTF-8"));
 
+            // A failed connection is retried until it succeeds. A status the server answers with is
+            // retried only while count is low; then EnsureSuccessStatusCode fails the call.
             retryPolicy = Policy
                 .Handle<HttpRequestException>()
-                .OrResult<HttpResponseMessage>(a => a.IsSuccessStatusCode == false)
+                .OrResult<HttpResponseMessage>(a => a.IsSuccessStatusCode == false && count <= 3)
                 .RetryForeverAsync(onRetryAsync: async a =>
                 {
                     PublicMessage = $"اینترنت در دسترس نیست ,تلاش مجدد در {count}ثانیه";
@@ -114,13 +116,12 @@ namespace _VelbeVia.Service
                 });
 
                 response.EnsureSuccessStatusCode();
+                // Clear out any public message that might show errors
+                PublicMessage = "";
                 if (!response.IsSuccessStatusCode)
                 {
                     Tools.Log($"[GetAsync] Warning: Status code is not success: {response.StatusCode}");
                     Console.WriteLine($"[GetAsync] Warning: Status code is not success: {response.StatusCode}");
-
-                    // Clear out any public message that might show errors
-                    PublicMessage = "";
                 }
 
                 UpdatePM();

@@ -45,9 +45,10 @@ namespace _VelbeVia.Service
                     if (args.Data.Contains("Using TAP-Windows device"))
                         this.IsConnect = true;
 
+                    // A certificate that cannot be verified is refused, so openconnect stops there.
                     if (args.Data.Contains("Server certificate verify failed: signer not found"))
                     {
-                        process.StandardInput.WriteLine("yes");
+                        process.StandardInput.WriteLine("no");
                     }
                 };
 

@@ -93,6 +93,10 @@ namespace _VelbeVia.Service
                 this.ProcessId = process.Id;
 
                 await Task.Run(() => { return process.WaitForExit(5000); });
+                // OpenVPN read both files when it started, so the password and the config are not
+                // left in the application folder.
+                File.Delete(passPath);
+                File.Delete(configPath);
             }
             catch (Exception error)
             {
