@@ -132,7 +132,7 @@ namespace _VelbeVia
                 var password = key?.GetValue("Password") as string;
                 if (userName == null || password == null)
                     return null;
-                return new UserAndPassword { UserName = userName, Passsowrd = password };
+                return new UserAndPassword { UserName = userName, Password = password };
             }
         }
 

@@ -12,7 +12,7 @@ namespace VelbeVia.Tests
             Tools.SavePasswordToRegistry("ali", "secret");
             var saved = Tools.GetPasswordFromRegistry();
             Assert.Equal("ali", saved.UserName);
-            Assert.Equal("secret", saved.Passsowrd);
+            Assert.Equal("secret", saved.Password);
 
             Tools.DeleteSubKey();
             Assert.Null(Tools.GetPasswordFromRegistry());

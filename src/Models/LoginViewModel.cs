@@ -32,6 +32,6 @@ namespace _VelbeVia.Models
     public class UserAndPassword
     {
         public string UserName { get; set; }
-        public string Passsowrd { get; set; }
+        public string Password { get; set; }
     }
 }

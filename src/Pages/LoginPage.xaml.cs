@@ -38,7 +38,7 @@ namespace _VelbeVia.Pages
             UserAndPassword x = Tools.GetPasswordFromRegistry();
             if (x != null)
             {
-                txtPassword.Text = x.Passsowrd;
+                txtPassword.Text = x.Password;
                 txtUserName.Text = x.UserName;
             }
         }
