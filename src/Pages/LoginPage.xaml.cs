@@ -35,11 +35,11 @@ namespace _VelbeVia.Pages
             CanLogin = App.IsCompletedApp && App.IsCompletedServer;
            
             // Saved credentials, when present, pre-fill both fields.
-            UserAndPassword x = Tools.GetPasswordFromRegistry();
-            if (x != null)
+            UserAndPassword saved = Tools.GetPasswordFromRegistry();
+            if (saved != null)
             {
-                txtPassword.Text = x.Password;
-                txtUserName.Text = x.UserName;
+                txtPassword.Text = saved.Password;
+                txtUserName.Text = saved.UserName;
             }
         }
         #endregion
@@ -83,12 +83,12 @@ namespace _VelbeVia.Pages
                 CanLogin = false;
                 if (App.IsCompletedApp && App.IsCompletedServer)
                 {
-                    var paramerters = new Dictionary<string, string>
+                    var parameters = new Dictionary<string, string>
                     {
                         {"user", txtUserName.Text.Trim()},
                         {"pass", txtPassword.Text.Trim()}
                     };
-                    _model = await _service.GetAsync<LoginViewModel>("AUTH", paramerters);
+                    _model = await _service.GetAsync<LoginViewModel>("AUTH", parameters);
                     // "AUTHENTICATE_ERROR" means an unknown user. Any other status that is not
                     // "SUCCESS" with an unexpired account is reported as expired credit.
                     if (_model.Status != "AUTHENTICATE_ERROR")
@@ -103,27 +103,27 @@ namespace _VelbeVia.Pages
                             // RemainingDevices is not negative. A new device needs at least one
                             // free slot and is registered first; the NEWDEVICE result is not
                             // inspected.
-                            if (devices.Any(a => a == Tools.CurrentId(paramerters["user"])) && _model.RemainingDevices >= 0)
+                            if (devices.Any(a => a == Tools.CurrentId(parameters["user"])) && _model.RemainingDevices >= 0)
                             {
                                 next = true;
                             }
                             else if (_model.RemainingDevices > 0)
                             {
-                                var result = await _service.GetAsync<ResultAddDeviceViewModel>("NEWDEVICE",
-                                    new Dictionary<string, string>(paramerters)
-                                        { { "device", Tools.CurrentId(paramerters["user"]) } });
+                                await _service.GetAsync<ResultAddDeviceViewModel>("NEWDEVICE",
+                                    new Dictionary<string, string>(parameters)
+                                        { { "device", Tools.CurrentId(parameters["user"]) } });
                                 next = true;
                             }
                             else
                             {
                                 // With no free slot the user picks a device to remove, and login
                                 // continues only if the window sets Next.
-                                var w = new RemoveDeviceWindow(devices, txtUserName.Text.Trim())
+                                var window = new RemoveDeviceWindow(devices, txtUserName.Text.Trim())
                                 {
-                                    Parameters = paramerters
+                                    Parameters = parameters
                                 };
-                                w.ShowDialog();
-                                next = w.Next;
+                                window.ShowDialog();
+                                next = window.Next;
                                 if (!next)
                                 {
                                     Tools.MessageBox("مجدد تلاش کنید");
