@@ -157,12 +157,12 @@ namespace _VelbeVia.Pages
 
                 // Servers match when their protocol text contains the chosen one, ignoring case,
                 // and form one expander per ServerImageName.
-                List<IGrouping<string, FreeServer>> c = Response.FreeServers.Where(a => a.Protocols.ToLower().Contains(protocol.ToLower())).GroupBy(a => a.ServerImageName).ToList();
-                foreach (IGrouping<string, FreeServer> country in c)
+                List<IGrouping<string, FreeServer>> countries = Response.FreeServers.Where(a => a.Protocols.ToLower().Contains(protocol.ToLower())).GroupBy(a => a.ServerImageName).ToList();
+                foreach (IGrouping<string, FreeServer> country in countries)
                 {
-                    var n = new ccExpander(country);
-                    n.Click += SelectServerForConnect_Click;
-                    spCountries.Children.Add(n);
+                    var expander = new ccExpander(country);
+                    expander.Click += SelectServerForConnect_Click;
+                    spCountries.Children.Add(expander);
                 }
 
                 // Preselects the first server of the first shown group; with no matching server
@@ -187,19 +187,19 @@ namespace _VelbeVia.Pages
         private void OpenPopup_Click(object sender, RoutedEventArgs e)
         {
             // Only the "About" tag leads anywhere; other tags do nothing.
-            var add = (e.Source as ccButtonIcon).Tag.ToString();
-            if (add == "About") { NavigationService.Navigate(new AboutPage()); }
+            var tag = (e.Source as ccButtonIcon).Tag.ToString();
+            if (tag == "About") { NavigationService.Navigate(new AboutPage()); }
         }
 
         private void Redirect_Click(object sender, RoutedEventArgs e)
         {
 
-            var add = (sender as ccButtonIcon).Tag.ToString();
+            var tag = (sender as ccButtonIcon).Tag.ToString();
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = "chrome.exe";
 
-            Process Redirect = new Process();
-            switch (add)
+            Process process = new Process();
+            switch (tag)
             {
                 case "Telegram":
                     startInfo.Arguments = "t.me/" + App.Response.TelegramChannelId;
@@ -219,8 +219,8 @@ namespace _VelbeVia.Pages
             // Any argument containing "-1" suppresses the launch.
             if (!startInfo.Arguments.Contains("-1"))
             {
-                Redirect.StartInfo = startInfo;
-                _ = Redirect.Start();
+                process.StartInfo = startInfo;
+                _ = process.Start();
             }
 
         }
@@ -288,10 +288,10 @@ namespace _VelbeVia.Pages
                 cnCountry.Server = selected;
                 // Looks for the picked server among the shown items so the selection display
                 // follows it; if none is found only cnCountry.Server changes.
-                var sk = spCountries.Children.OfType<ccExpander>().SelectMany(expander => (expander.Content as StackPanel)?.Children.OfType<ExpenderItem>()).FirstOrDefault(item => item.Server.ServerId == selected.ServerId);
-                if (sk != null)
+                var shownItem = spCountries.Children.OfType<ccExpander>().SelectMany(expander => (expander.Content as StackPanel)?.Children.OfType<ExpenderItem>()).FirstOrDefault(item => item.Server.ServerId == selected.ServerId);
+                if (shownItem != null)
                 {
-                    SetServer(sk);
+                    SetServer(shownItem);
                 }
 
                 config = App.Servers.List.FirstOrDefault(a => a.Id.ToString() == selected.ServerId)?.File;
@@ -474,32 +474,32 @@ namespace _VelbeVia.Pages
                 btnProtocols.Content = protocol;
                 var savedRadio = spPanel.Children.OfType<RadioButton>().FirstOrDefault(r => r.Content.ToString() == lastProtocol);
                 if (savedRadio != null) savedRadio.IsChecked = true;
-                List<IGrouping<string, FreeServer>> c = Response.FreeServers.Where(a => a.Protocols.ToLower().Contains(protocol.ToLower())).GroupBy(a => a.ServerImageName).ToList();
+                List<IGrouping<string, FreeServer>> countries = Response.FreeServers.Where(a => a.Protocols.ToLower().Contains(protocol.ToLower())).GroupBy(a => a.ServerImageName).ToList();
 
-                int findedIndex = 0;
-                int findedIndex2 = 0;
+                int foundIndex = 0;
+                int groupIndex = 0;
 
                 spCountries.Children.Clear();
-                foreach (IGrouping<string, FreeServer> country in c)
+                foreach (IGrouping<string, FreeServer> country in countries)
                 {
-                    var n = new ccExpander(country);
-                    n.Click += SelectServerForConnect_Click;
-                    spCountries.Children.Add(n);
+                    var expander = new ccExpander(country);
+                    expander.Click += SelectServerForConnect_Click;
+                    spCountries.Children.Add(expander);
 
                     foreach (FreeServer serv in country)
                     {
                         if (lastServerName.ToString() == serv.ServerName)
                         {
-                            findedIndex = findedIndex2;
+                            foundIndex = groupIndex;
                             // Leaves only the inner loop; with no match the index stays 0.
                             break;
                         }
                     }
-                    findedIndex2++;
+                    groupIndex++;
                 }
 
                 // Selects the saved server in the shown group, or else the group's first server.
-                var items = ((spCountries.Children[findedIndex] as ccExpander).Content as StackPanel).Children.OfType<ExpenderItem>();
+                var items = ((spCountries.Children[foundIndex] as ccExpander).Content as StackPanel).Children.OfType<ExpenderItem>();
                 SetServer(items.FirstOrDefault(item => item.Server.ServerName == lastServerName.ToString()) ?? items.First());
             }
         }
