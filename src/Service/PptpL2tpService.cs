@@ -173,7 +173,7 @@ namespace _VelbeVia.Service
 
                     // شروع اتصال
                     Console.WriteLine("Starting async dial...");
-                    // DialAsync returns at once. The handle is kept so killAsync can hang up the
+                    // DialAsync returns at once. The handle is kept so killNow can hang up the
                     // connection later.
                     _handle = _dialer.DialAsync();
                 }
@@ -197,13 +197,13 @@ namespace _VelbeVia.Service
         /// </summary>
         public static void kill()
         {
-            Task.Run(() => { killAsync(); });
+            Task.Run(() => { killNow(); });
         }
         /// <summary>
         /// Cancels a dial still in progress, or else hangs up the connection for the stored handle.
         /// In both cases it deletes the phone-book entry. Exceptions are only logged.
         /// </summary>
-        public static void killAsync()
+        public static void killNow()
         {
             Console.WriteLine("=== Disconnecting VPN ===");
 
