@@ -195,11 +195,12 @@ namespace _VelbeVia.Service
             }
         }
 
+        protected const int INTERNET_OPTION_SETTINGS_CHANGED = 39;
+        protected const int INTERNET_OPTION_REFRESH = 37;
+
         // Notify OS that proxy/VPN settings changed => forces apps to pick new config
         protected void RefreshInternetSettings()
         {
-            const int INTERNET_OPTION_SETTINGS_CHANGED = 39;
-            const int INTERNET_OPTION_REFRESH = 37;
             InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
             InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
             System.Console.WriteLine();

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -111,8 +110,8 @@ namespace _VelbeVia.Service
                 process.BeginErrorReadLine();
                 ProcessId = process.Id;
                 Proxy = true;
-                InternetSetOption(IntPtr.Zero, 39, IntPtr.Zero, 0);
-                InternetSetOption(IntPtr.Zero, 37, IntPtr.Zero, 0);
+                InternetSetOption(IntPtr.Zero, INTERNET_OPTION_SETTINGS_CHANGED, IntPtr.Zero, 0);
+                InternetSetOption(IntPtr.Zero, INTERNET_OPTION_REFRESH, IntPtr.Zero, 0);
                 // The fixed 10 s wait gives the probes time to set IsConnect before it is
                 // returned. A probe that finishes later changes IsConnect after the return.
                 await Task.Delay(10000);
@@ -168,7 +167,7 @@ namespace _VelbeVia.Service
                         request.Proxy = proxy;
                         request.Timeout = 1000;
 
-                        using (var response = (HttpWebResponse)request.GetResponse()) { }
+                        using (var response = request.GetResponse()) { }
                     });
 
                     stopwatch.Stop();
@@ -189,8 +188,5 @@ namespace _VelbeVia.Service
 
         }
 
-
-        [DllImport("wininet.dll")]
-        private static extern bool InternetSetOption(IntPtr hInternet, int dwOption, IntPtr lpBuffer, int dwBufferLength);
     }
 }
