@@ -53,10 +53,9 @@ namespace _VelbeVia.Service
         {
             Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                if ((((Application.Current.MainWindow as MainWindow).Frame.Content) is LoginPage))
+                if ((Application.Current.MainWindow as MainWindow).Frame.Content is LoginPage loginPage)
                 {
-                    (((Application.Current.MainWindow as MainWindow).Frame.Content) as LoginPage).pbMessage.Text =
-                        PublicMessage;
+                    loginPage.pbMessage.Text = PublicMessage;
                 }
             });
         }

@@ -43,7 +43,7 @@ namespace _VelbeVia.Service
                         { "server", ServerValue.Trim() }
                     };
                     // Call GetAsync with action "USEDPROTOCOL" and these parameters
-                   var result =  _service.GetAsync<UsedProtocol>("USEDPROTOCOL", parameters);
+                    _ = _service.GetAsync<UsedProtocol>("USEDPROTOCOL", parameters);
 
                 }
 

@@ -13,8 +13,7 @@ namespace _VelbeVia.Service
 
         public string CountryName(string input)
         {
-            var b = input.Split('-')[2].Split('.')[0];
-            return b;
+            return input.Split('-')[2].Split('.')[0];
         }
 
         public string ReplaceDot(string input)
@@ -28,20 +27,17 @@ namespace _VelbeVia.Service
 
         public async Task<ServerResponse> FetchApp()
         {
-            var apiResponse = await _service.GetAsync<ServerResponse>("GETAPPDETAILS&os=windows", null);
-            return apiResponse;
+            return await _service.GetAsync<ServerResponse>("GETAPPDETAILS&os=windows", null);
         }
 
         public async Task<FilesViewModel> Servers()
         {
-            var apiResponse = await _service.GetAsync<FilesViewModel>("GETFILEDETAILS", null);
-            return apiResponse;
+            return await _service.GetAsync<FilesViewModel>("GETFILEDETAILS", null);
         }
 
         public async Task<Dictionary<string, OriginalItem>> GetFaqs()
         {
-            var query = await _service.GetAsync<Dictionary<string, OriginalItem>>("GETFAQ", null);
-            return query;
+            return await _service.GetAsync<Dictionary<string, OriginalItem>>("GETFAQ", null);
         }
     }
 }
