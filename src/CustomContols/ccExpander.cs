@@ -47,7 +47,7 @@ namespace _VelbeVia.CustomContols
         public ccExpander(IGrouping<string, FreeServer> servers)
         {
             Header = Tools.CapitalizeFirstLetter(servers.Key);
-            var headers = new ccHeaderExpander()
+            var header = new ccHeaderExpander()
             {
                 LocationCount = 0,
                 CountryImage = GetImageSourceFromPackUri(FormatCountryName(servers.Key)),
@@ -68,14 +68,14 @@ namespace _VelbeVia.CustomContols
                     DelayState = delay.ToString(),
                     Tag = this,
                     Server = server,
-                    Uid = $"ex_{headers.LocationCount}",
+                    Uid = $"ex_{header.LocationCount}",
                 };
                 item.Click += Item_Click;
                 // Ends equal to the number of servers in the group.
-                headers.LocationCount++;
+                header.LocationCount++;
                 stackPanel.Children.Add(item);
             }
-            HeaderExpander = headers;
+            HeaderExpander = header;
             Content = stackPanel;
         }
 
